@@ -172,16 +172,15 @@ namespace JPEGEnhancer
             WriteDCDiffToEncodingMSAndBitMS(_prevDC);
 
             //Read Keep reading File
-            do
+            while ((readedBytes = _DCmsBy2Bytes.Read(buffer, 0, 2)) != 0)
             {
-                readedBytes = _DCmsBy2Bytes.Read(buffer, 0, 2);
                 var curr = BitConverter.ToInt16(buffer, 0);
                 // The subtraction is previous minus current, so a decoder must rebuild a value as
                 // previous minus diff. For example, previous 10 and current 7 gives diff 3.
                 var diff = (short) (_prevDC - curr);
                 _prevDC = curr;
                 WriteDCDiffToEncodingMSAndBitMS(diff);
-            } while (readedBytes != 0);
+            }
 
             // The bit count is captured before padding so it covers only real value bits.
             DCBinTotalPayloadBits = _DCbinDCBitStream.TotalPayloadBits;
