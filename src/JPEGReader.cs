@@ -35,9 +35,7 @@ namespace JPEGEnhancer
         /// </summary>
         public static void ReadFileToMSBy2Bytes(string fileName, MemoryStream ms)
         {
-            byte[] bytes = File.ReadAllBytes(fileName);
-            ms.Write(bytes, 0, bytes.Length);
-            ms.Position = 0;
+            ReadFileToMSBy1Byte(fileName, ms);
         }
 
         public static void ReadFileToMSBy1Byte(string fileName, MemoryStream ms)

@@ -37,11 +37,11 @@ namespace JPGDec
                 decompressor.jpeg_read_header(true);
                 jvirt_array<JBLOCK>[] coefficients = decompressor.jpeg_read_coefficients();
 
+                int blockRowHeight = decompressor.Max_v_samp_factor * BlockSize;
                 for (int c = 0; c < decompressor.Num_components; c++)
                 {
                     jpeg_component_info component = decompressor.Comp_info[c];
                     // The component's height in blocks, rounded up, as LibJpeg.NET works it out.
-                    int blockRowHeight = decompressor.Max_v_samp_factor * BlockSize;
                     int heightInBlocks = (decompressor.Image_height * component.V_samp_factor + blockRowHeight - 1) / blockRowHeight;
 
                     foreach (JBLOCK[] row in coefficients[c].Access(0, heightInBlocks))
