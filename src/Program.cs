@@ -34,8 +34,9 @@ namespace JPEGEnhancer
                     exeProcess.WaitForExit();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Console.WriteLine("ERROR: " + ex.Message);
             }
         }
         
@@ -257,6 +258,7 @@ namespace JPEGEnhancer
                 LaunchJPEGCppDecoder();
                 Reader MaxACDCReader = new Reader();
                 MaxACDCReader.ReadPrepareEncodeACFromACFileByBlock();
+                MaxACDCReader.Close();
                 Console.WriteLine();
             }
             
@@ -268,6 +270,7 @@ namespace JPEGEnhancer
                 LaunchJPEGCppDecoder();
                 Reader MaxACDCReader = new Reader();
                 MaxACDCReader.ReadPrepareEncodeACFromACFileByBlock();
+                MaxACDCReader.Close();
                 Console.WriteLine();
             }
         }

@@ -145,6 +145,11 @@ namespace JPEGEnhancer
             byte[] dcRead = new byte[2];
             int countRead = dcReader.Read(dcRead, 0, 2);
 
+            if (countRead == 0)
+            {
+                return false;
+            }
+
             short curDC = BitConverter.ToInt16(dcRead, 0);
 
             // Difference is previous minus current. Example: previous 10 and current 7 give diff
@@ -155,10 +160,6 @@ namespace JPEGEnhancer
 
             WriteDCDiffBitSizeToFile(diff);
 
-            if (countRead == 0)
-            {
-                return false;
-            }
             return true;
         }
 
@@ -196,6 +197,7 @@ namespace JPEGEnhancer
                 while (ReadRawDC(reader))
                 {
                 }
+                Console.WriteLine($"Max Abs DC: {_dDCAbsmax}");
             }
         }
 
