@@ -218,8 +218,8 @@ namespace JPEGEnhancer
             }
             else if (diff < 0)
             {
-                var absHalfValue = Math.Abs(diff);
-                signedBinary = Convert.ToString(absHalfValue, 2);
+                var absValue = Math.Abs(diff);
+                signedBinary = Convert.ToString(absValue, 2);
                 signedBinaryLength = Convert.ToByte(signedBinary.Length);
 
                 //Write to Encoded (to entropy encoder) ms
@@ -251,11 +251,11 @@ namespace JPEGEnhancer
                 output = negStr.Substring(negStr.Length - len);
             }
 
-            foreach (var char1 in output)
+            foreach (var binVal in output)
             {
                 // Each character of the binary string is '0' or '1' and is written as a single
                 // bit.
-                binaryStream.Write(Convert.ToInt32(char.GetNumericValue(char1)));
+                binaryStream.Write(Convert.ToInt32(char.GetNumericValue(binVal)));
             }
         }
 
@@ -309,8 +309,8 @@ namespace JPEGEnhancer
                 }
                 else if (val < 0)
                 {
-                    var absHalfValue = Math.Abs(val);
-                    signedBinary = Convert.ToString(absHalfValue, 2);
+                    var absValue = Math.Abs(val);
+                    signedBinary = Convert.ToString(absValue, 2);
                     signedBinaryLength = Convert.ToByte(signedBinary.Length);
                     
                     _ACRunAndLevelBitSizeMs.WriteByte(zeroCount);

@@ -17,7 +17,7 @@ namespace JPEGEnhancer
         /// Only the second argument is passed to the encoder, as the name of the file it should
         /// compress.
         /// </summary>
-        public static void LaunchPPMAEncoderExe(string fileWithBitSizeDC, string nameForCompressorProcessor)
+        public static void LaunchPPMAEncoderExe(string fileWithBitSize, string nameForCompressorProcessor)
         {
             ExternalExeHelper.LaunchExecutableFile(PPMAEncoderExe, new []{nameForCompressorProcessor});
         }

@@ -94,7 +94,7 @@ namespace JPEGEnhancer
                 EncodeRunLevelFromFile();
             }
         }
-        public void ReadPrepareEncodeDCFromBCFile()
+        public void ReadPrepareEncodeDCFromDCFile()
         {
             ReadDCFromDCFileAndComputeDiffs();
         }
@@ -170,7 +170,7 @@ namespace JPEGEnhancer
                 string levelInBin = Convert.ToString(diff, 2);
                 byte levelBitSize = Convert.ToByte(levelInBin.Length);
                 _fileDCBitSizeForEncoding.WriteByte(levelBitSize);
-                WriteDCDiffToMemoryStream(isNegative: false, dcDiffBitSize: levelInBin);
+                WriteDCDiffToMemoryStream(isNegative: false, dcDiffInBin: levelInBin);
             }
             else if (diff < 0)
             {
@@ -179,7 +179,7 @@ namespace JPEGEnhancer
                 string levelInBin = Convert.ToString(positive, 2);
                 byte levelBitSize = Convert.ToByte(levelInBin.Length);
                 _fileDCBitSizeForEncoding.WriteByte(levelBitSize);
-                WriteDCDiffToMemoryStream(isNegative: true, dcDiffBitSize: levelInBin);
+                WriteDCDiffToMemoryStream(isNegative: true, dcDiffInBin: levelInBin);
             }
             else //0
             {
@@ -235,16 +235,16 @@ namespace JPEGEnhancer
 
         int GetMinValueOfAC(FileStream reader)
         {
-            var dc = new byte[126];
+            var acBytes = new byte[126];
             int c = 0;
             short val = short.MaxValue;
 
 
-            while ((c = reader.Read(dc, 0, 126)) != 0)
+            while ((c = reader.Read(acBytes, 0, 126)) != 0)
             {
                 for (int j = 0; j < 126; j += 2)
                 {
-                    short ac = BitConverter.ToInt16(dc, j);
+                    short ac = BitConverter.ToInt16(acBytes, j);
                     // Only negative values are considered, so the result stays short.MaxValue when
                     // there are none.
                     if (ac < 0 && ac < val)
@@ -328,9 +328,9 @@ namespace JPEGEnhancer
             // The sign bit follows the magnitude bits: 1 for negative, 0 for positive.
             _levelsAndSignsBitStream.Write(Convert.ToInt32(isNegative));
         }
-        private void WriteDCDiffToMemoryStream(bool isNegative, string dcDiffBitSize)
+        private void WriteDCDiffToMemoryStream(bool isNegative, string dcDiffInBin)
         {
-            foreach (var binVal in dcDiffBitSize)
+            foreach (var binVal in dcDiffInBin)
             {
                 _DCDiffBitStream.Write(Convert.ToInt32(char.GetNumericValue(binVal)));
             }
