@@ -340,8 +340,7 @@ namespace JPEGEnhancer
         {
             foreach (var header in headers)
             {
-                byte[] buffer = new byte[2];
-                buffer = BitConverter.GetBytes(header);
+                byte[] buffer = BitConverter.GetBytes(header);
                 _finalMs.Write(buffer, 0, 2);
             }
         }

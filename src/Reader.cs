@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace JPEGEnhancer
@@ -378,10 +377,7 @@ namespace JPEGEnhancer
 
         public bool ReadAC(FileStream reader)
         {
-            long cnt = 0;
             byte[] ac = new byte[2];
-            byte count = 0;
-            List<short> listAC = new List<short>();
             for (int i = 0; i < 63; i++)
             {
                 int c = reader.Read(ac, 0, 2);
